@@ -6,7 +6,17 @@ internal static class Program
     private static void Main()
     {
         ApplicationConfiguration.Initialize();
-        var configuration = LightweightClientConfiguration.Load(AppContext.BaseDirectory);
+        LightweightClientConfiguration configuration;
+        try
+        {
+            configuration = LightweightClientConfiguration.Load(AppContext.BaseDirectory);
+        }
+        catch (Exception exception) when (exception is FileNotFoundException or InvalidDataException)
+        {
+            MessageBox.Show(exception.Message, "无法启动", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            return;
+        }
+
         Application.Run(new LightweightClientForm(configuration));
     }
 }

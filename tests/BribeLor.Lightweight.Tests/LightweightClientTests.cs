@@ -23,7 +23,30 @@ public sealed class LightweightClientTests : IDisposable
         }
         """;
 
+    private static readonly string PopularScience = Explore
+        .Replace("\"explore\"", "\"popular_science\"")
+        .Replace("explore-lightweight", "science-lightweight")
+        .Replace("[\"student\"]", "[\"student\", \"teacher\"]");
+
     private readonly string appRoot = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+
+    public static TheoryData<string> InvalidFiles => new()
+    {
+        Explore.Replace("\"lightweight_remote\",", "\"full\","),
+        Explore.Replace("\"includesLlm\": false", "\"includesLlm\": true"),
+        Explore.Replace("\"explore\"", "\"Explore\""),
+        Explore.Replace("[\"student\"]", "[\"student\", \"teacher\"]"),
+        PopularScience.Replace("\"teacher\"]", "\"student\"]"),
+        Explore.Replace("\"studentViewPreview\": false", "\"studentViewPreview\": \"false\""),
+        Explore.Replace("lightweight_remote_authority", "remote"),
+        Explore.Replace("https://lab", "http://lab"),
+        Explore.Replace("lab.example.com", "127.0.0.1"),
+        Explore.Replace("\"remoteServiceUrl\"", "\"serviceUrl\""),
+        Explore.Replace("\"https://lab.example.com/\"", "5"),
+        "[]",
+        Explore.TrimEnd('}'),
+        Explore.Replace("\"clientMode\"", "\"productDisplayName\": \" \", \"clientMode\""),
+    };
 
     public void Dispose()
     {
@@ -48,6 +71,32 @@ public sealed class LightweightClientTests : IDisposable
             webView.Source!.AbsoluteUri);
         Assert.Equal(configuration.UserDataFolder, webView.CreationProperties!.UserDataFolder);
         Assert.EndsWith(Path.Combine("ExploreLightweight", "WebView2"), configuration.UserDataFolder);
+    }
+
+    [Fact]
+    public void LoadRefusesAMissingFile()
+    {
+        Assert.Throws<FileNotFoundException>(() => LightweightClientConfiguration.Load(appRoot));
+    }
+
+    [Theory]
+    [MemberData(nameof(InvalidFiles))]
+    public void LoadRefusesAnInvalidFile(string json)
+    {
+        WriteRuntimeConfiguration(json);
+
+        Assert.Throws<InvalidDataException>(() => LightweightClientConfiguration.Load(appRoot));
+    }
+
+    [Fact]
+    public void LoadTakesAByteOrderMarkAndTheFilesDisplayName()
+    {
+        WriteRuntimeConfiguration("\uFEFF" + PopularScience.Replace("\"clientMode\"", "\"productDisplayName\": \"科普课堂\", \"clientMode\""));
+
+        var configuration = LightweightClientConfiguration.Load(appRoot);
+
+        Assert.Equal("科普课堂", configuration.ProductDisplayName);
+        Assert.Equal("/science/", configuration.WorkspaceUri.AbsolutePath);
     }
 
     private void WriteRuntimeConfiguration(string json)

@@ -113,7 +113,7 @@ internal sealed record LightweightClientConfiguration(
                 productVariant,
                 userDataFolder);
         }
-        catch (Exception exception) when (exception is JsonException or KeyNotFoundException)
+        catch (Exception exception) when (exception is JsonException or KeyNotFoundException or InvalidOperationException)
         {
             throw new InvalidDataException("轻量桌面端运行配置无效。", exception);
         }
