@@ -1,4 +1,3 @@
-using BribeLor.Lightweight;
 using Microsoft.Web.WebView2.WinForms;
 using Xunit;
 
@@ -91,7 +90,8 @@ public sealed class LightweightClientTests : IDisposable
     [Fact]
     public void LoadTakesAByteOrderMarkAndTheFilesDisplayName()
     {
-        WriteRuntimeConfiguration("\uFEFF" + PopularScience.Replace("\"clientMode\"", "\"productDisplayName\": \"科普课堂\", \"clientMode\""));
+        WriteRuntimeConfiguration("\uFEFF" + PopularScience.Replace(
+            "\"clientMode\"", "\"productDisplayName\": \"科普课堂\", \"clientMode\""));
 
         var configuration = LightweightClientConfiguration.Load(appRoot);
 
