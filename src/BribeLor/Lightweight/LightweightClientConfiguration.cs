@@ -47,16 +47,16 @@ internal sealed record LightweightClientConfiguration(
     public static LightweightClientConfiguration Load(string appRoot)
     {
         // 运行配置必须固定位于发布包 configs 目录内；客户端不得接受由启动参数或用户环境变量指定的服务地址。
-        var runtimeConfiguration = Path.Combine(appRoot, "configs", "education.package.runtime.json");
-        if (!File.Exists(runtimeConfiguration))
+        var runtimeConfigurationPath = Path.Combine(appRoot, "configs", "education.package.runtime.json");
+        if (!File.Exists(runtimeConfigurationPath))
         {
-            throw new FileNotFoundException("轻量桌面端缺少受控运行配置。", runtimeConfiguration);
+            throw new FileNotFoundException("轻量桌面端缺少受控运行配置。", runtimeConfigurationPath);
         }
 
         try
         {
             // A leading U+FEFF left in the text is stripped so it cannot make the JSON parse fail.
-            using var document = JsonDocument.Parse(File.ReadAllText(runtimeConfiguration).TrimStart('\uFEFF'));
+            using var document = JsonDocument.Parse(File.ReadAllText(runtimeConfigurationPath).TrimStart('\uFEFF'));
             var root = document.RootElement;
             RequireString(root, "clientMode", "lightweight_remote");
             RequireString(root, "authMode", "signed_session");
