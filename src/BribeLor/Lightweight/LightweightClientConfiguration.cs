@@ -102,7 +102,7 @@ internal sealed record LightweightClientConfiguration(
                 ?? productContract.DisplayName;
             var localAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
             var userDataFolder = Path.Combine(
-                [localAppData, "bribelor", "DigitalLab", productContract.UserDataFolder, "WebView2"]);
+                localAppData, "bribelor", "DigitalLab", productContract.UserDataFolder, "WebView2");
             return new LightweightClientConfiguration(
                 new UriBuilder(new Uri(serviceUri, productContract.WorkspacePath))
                 {
