@@ -1,5 +1,5 @@
 /// <summary>
-/// Provides the ApplicationConfiguration feature for the education client.
+/// Process-wide Windows Forms settings for the education client.
 /// </summary>
 internal static class ApplicationConfiguration
 {
